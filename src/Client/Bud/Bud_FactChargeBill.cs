@@ -7,6 +7,9 @@ using ZENLEREX.Win;
 using ZENLEREX.Win.Common;
 using ZENLEREX.Win.Frm;
 using ZENLEREX.Win.UserControl;
+using ZENLEREX.Win.UserControl.GridInput;
+using ZENLEREX.Win.UserControl.InputText;
+using ZENLEREX.Win.UserControl.InputBox;
 
 namespace ZENLEREX.Client.Bud
 {
@@ -399,7 +402,7 @@ namespace ZENLEREX.Client.Bud
 			DataSet InDataSet  = new AccessDataSet().CreatInDataSet("Bud_FactCharge_ReCompute");
 			InDataSet.Tables.Add(QueryCondition);
 
-			if(StaticVariable.sZENLEREXWebService.Execute(InDataSet, ref OutDataSet))
+			if(StaticVariable.sZENLEREXWebService.Execute(InDataSet, out OutDataSet))
 			{
 				DataTable BrowseDataTable = OutDataSet.Tables["ReturnTable"];
 				GridInput.GridDataSource  = BrowseDataTable;
@@ -441,7 +444,7 @@ namespace ZENLEREX.Client.Bud
 			DataSet InDataSet  = new AccessDataSet().CreatInDataSet("Bud_FactCharge_AdjustTitle");
 			InDataSet.Tables.Add(QueryCondition);
 
-			if(StaticVariable.sZENLEREXWebService.Execute(InDataSet, ref OutDataSet))
+			if(StaticVariable.sZENLEREXWebService.Execute(InDataSet, out OutDataSet))
 			{
 				AdjustGridTitle(OutDataSet);
 				GridInput.SumOperation();
