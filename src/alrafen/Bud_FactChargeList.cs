@@ -381,7 +381,7 @@ namespace ZENLEREX.Client.Bud
 		private void ClearButtonOperation()
 		{
 			strIDList = "";
-            for (int i = gridQuery1.Rows.Fixed; i < gridQuery1.Rows.Count - 1; i++)
+            for (int i = gridQuery1.Rows.Fixed; i < gridQuery1.Rows.Count; i++)
 			{
 				gridQuery1.Rows[i]["Select"]=false;
 			}
