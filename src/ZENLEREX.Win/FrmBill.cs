@@ -292,8 +292,16 @@ namespace ZENLEREX.Win.Frm
 			this.sPrintName = sPrintName;
 			PageSetupDialog dialog = new PageSetupDialog();
 			dialog.Document = this.CreatePrintDocument();
-			if (dialog.ShowDialog() == DialogResult.OK)
-				FrmBill.PageSetups[sPrintName] = dialog.Document.DefaultPageSettings;
+			if (dialog.ShowDialog() != DialogResult.OK)
+				return;
+			PageSettings settings = dialog.Document.DefaultPageSettings;
+			// Mono 打印时不按 Landscape 旋转页面：横向改为宽高对调的纸张
+			if (settings.Landscape)
+			{
+				settings.PaperSize = new PaperSize(settings.PaperSize.PaperName, settings.PaperSize.Height, settings.PaperSize.Width);
+				settings.Landscape = false;
+			}
+			FrmBill.PageSetups[sPrintName] = settings;
 		}
 
 		private PrintDocument CreatePrintDocument()
@@ -311,7 +319,9 @@ namespace ZENLEREX.Win.Frm
 		/// </summary>
 		private void document_PrintPage(object sender, PrintPageEventArgs e)
 		{
-			Rectangle bounds = e.MarginBounds;
+			// 以磅为单位排版（页边距为 1/100 英寸）
+			e.Graphics.PageUnit = GraphicsUnit.Point;
+			RectangleF bounds = new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f, e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f);
 			float height = this.Font.GetHeight(e.Graphics) + 6;
 			e.Graphics.DrawString(this.Text, new Font(this.Font.FontFamily, 14), Brushes.Black, bounds.Left, bounds.Top);
 			for (int i = 0; i < this.inputs.Inputs.Count; i++)
@@ -327,7 +337,7 @@ namespace ZENLEREX.Win.Frm
 			float width = bounds.Width / columns.Count;
 			for (int row = 0; row < this.gridInput.Rows.Count; row++)
 				for (int j = 0; j < columns.Count; j++)
-					e.Graphics.DrawString(Convert.ToString(this.gridInput.Rows[row][columns[j].Name]), this.Font, Brushes.Black, new RectangleF(bounds.Left + j * width, top + row * height, width, height));
+					e.Graphics.DrawString(Convert.ToString(this.gridInput.Rows[row][columns[j].Name]), this.Font, Brushes.Black, bounds.Left + j * width, top + row * height);
 		}
 
 		private void toolBarBase_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
