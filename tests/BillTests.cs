@@ -284,6 +284,13 @@ public class BillTests
 			dialog.Document.PrintController = controller;
 			dialog.Document.Print();
 			Assert.Single(controller.GetPreviewPageInfo());
+			// 一页放不下的行续打在后页
+			for (int i = 0; i < 100; i++)
+				BillTests.Grid(bill).GridDataSource.Rows.Add();
+			controller = new PreviewPrintController();
+			dialog.Document.PrintController = controller;
+			dialog.Document.Print();
+			Assert.True(controller.GetPreviewPageInfo().Length > 1);
 		}));
 	}
 }

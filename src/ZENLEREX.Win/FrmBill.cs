@@ -43,6 +43,7 @@ namespace ZENLEREX.Win.Frm
 		private Panel panelHead = new Panel();
 		private GridInput gridInput = new GridInput();
 		private string sPrintName = "";
+		private int iPrintRow;
 		private static Dictionary<string, PageSettings> PageSetups = new Dictionary<string, PageSettings>();
 
 		public FrmBill()
@@ -335,9 +336,13 @@ namespace ZENLEREX.Win.Frm
 				if (column.Visible)
 					columns.Add(column);
 			float width = bounds.Width / columns.Count;
-			for (int row = 0; row < this.gridInput.Rows.Count; row++)
+			int row = this.iPrintRow;
+			for (; row < this.gridInput.Rows.Count && (row == this.iPrintRow || top + (row - this.iPrintRow + 1) * height <= bounds.Bottom); row++)
 				for (int j = 0; j < columns.Count; j++)
-					e.Graphics.DrawString(Convert.ToString(this.gridInput.Rows[row][columns[j].Name]), this.Font, Brushes.Black, bounds.Left + j * width, top + row * height);
+					e.Graphics.DrawString(Convert.ToString(this.gridInput.Rows[row][columns[j].Name]), this.Font, Brushes.Black, bounds.Left + j * width, top + (row - this.iPrintRow) * height);
+			// 本页放不下的行在下一页续打
+			e.HasMorePages = row < this.gridInput.Rows.Count;
+			this.iPrintRow = e.HasMorePages ? row : 0;
 		}
 
 		private void toolBarBase_ButtonClick(object sender, ToolBarButtonClickEventArgs e)

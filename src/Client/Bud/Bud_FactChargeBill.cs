@@ -948,11 +948,11 @@ namespace ZENLEREX.Client.Bud
 			decimal AddChargeMoney = 0 ;
 
 			if (GridInput[e.Row,"PropertyA"] != null)
-				AdapterMoney = Decimal.Parse(GridInput[e.Row,"PropertyA"].ToString());
+				Decimal.TryParse(GridInput[e.Row,"PropertyA"].ToString(), out AdapterMoney);
 			if (GridInput[e.Row,"ChargeMoney"] != null)
-				ChargeMoney = Decimal.Parse(GridInput[e.Row,"ChargeMoney"].ToString());
+				Decimal.TryParse(GridInput[e.Row,"ChargeMoney"].ToString(), out ChargeMoney);
 			if (GridInput[e.Row,"AddChargeMoney"] != null)
-				AddChargeMoney = Decimal.Parse(GridInput[e.Row,"AddChargeMoney"].ToString());
+				Decimal.TryParse(GridInput[e.Row,"AddChargeMoney"].ToString(), out AddChargeMoney);
 			GridInput[e.Row,"BalanceMoney"] = (AdapterMoney-ChargeMoney-AddChargeMoney).ToString();
 		}
 	}
