@@ -336,13 +336,14 @@ namespace ZENLEREX.Win.Frm
 				if (column.Visible)
 					columns.Add(column);
 			float width = bounds.Width / columns.Count;
-			int row = this.iPrintRow;
-			for (; row < this.gridInput.Rows.Count && (row == this.iPrintRow || top + (row - this.iPrintRow + 1) * height <= bounds.Bottom); row++)
-				for (int j = 0; j < columns.Count; j++)
-					e.Graphics.DrawString(Convert.ToString(this.gridInput.Rows[row][columns[j].Name]), this.Font, Brushes.Black, bounds.Left + j * width, top + (row - this.iPrintRow) * height);
 			// 本页放不下的行在下一页续打
-			e.HasMorePages = row < this.gridInput.Rows.Count;
-			this.iPrintRow = e.HasMorePages ? row : 0;
+			int first = this.iPrintRow;
+			int last = Math.Min(this.gridInput.Rows.Count, first + Math.Max(1, (int)((bounds.Bottom - top) / height)));
+			for (int row = first; row < last; row++)
+				for (int j = 0; j < columns.Count; j++)
+					e.Graphics.DrawString(Convert.ToString(this.gridInput.Rows[row][columns[j].Name]), this.Font, Brushes.Black, bounds.Left + j * width, top + (row - first) * height);
+			e.HasMorePages = last < this.gridInput.Rows.Count;
+			this.iPrintRow = e.HasMorePages ? last : 0;
 		}
 
 		private void toolBarBase_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
