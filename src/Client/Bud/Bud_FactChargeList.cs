@@ -94,7 +94,7 @@ namespace ZENLEREX.Client.Bud
 			this.gridQuery1.Rows.DefaultSize = 18;
 			this.gridQuery1.Tree.Style = C1.Win.C1FlexGrid.TreeStyleFlags.None;
 			this.gridQuery1.Click += new System.EventHandler(this.gridQuery1_Click);
-			this.gridQuery1.DoubleClick += new System.EventHandler(this.gridBaseSetQuery_DoubleClick);
+			this.gridQuery1.DoubleClick += new System.EventHandler(this.gridQuery1_DoubleClick);
 			#endregion
 			#region this.toolBarBase
 			this.toolBarBase.Buttons.AddRange(new System.Windows.Forms.ToolBarButton[] {
@@ -114,7 +114,7 @@ namespace ZENLEREX.Client.Bud
 																							this.ExitButton});
 			this.toolBarBase.Name = "toolBarBase";
 			this.toolBarBase.Size = new System.Drawing.Size(1176, 43);
-			this.toolBarBase.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.BaseSettoolBar_ButtonClick);
+			this.toolBarBase.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBarBase_ButtonClick);
 			#endregion
 			#region this.imageListBase
 			this.imageListBase.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageListBase.ImageStream")));
@@ -258,12 +258,12 @@ namespace ZENLEREX.Client.Bud
 		}
 		private string strIDList = "";
 
-		private void gridBaseSetQuery_DoubleClick(object sender, System.EventArgs e)
+		private void gridQuery1_DoubleClick(object sender, System.EventArgs e)
 		{
 			BrowseRowOperation(2,false);
 		}
 
-		private void BaseSettoolBar_ButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e)
+		private void toolBarBase_ButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e)
 		{
 			#region 权限判断
 			if (e.Button.Tag == null)
@@ -347,18 +347,18 @@ namespace ZENLEREX.Client.Bud
 				return true;
 			}
 
-			String str = "Bud_FactCharge_Edit";
-			String str2 = "Bud_FactCharge_Check";
+			String sOperationEdit = "Bud_FactCharge_Edit";
+			String sOperationCheck = "Bud_FactCharge_Check";
 			switch (sKeyString)
 			{
 				case "CopyButton":
-					return  ZENLEREX.Win.Common.CommonFunction.Security(str);
+					return  ZENLEREX.Win.Common.CommonFunction.Security(sOperationEdit);
 				case "AddButton":         
-					return  ZENLEREX.Win.Common.CommonFunction.Security(str);
+					return  ZENLEREX.Win.Common.CommonFunction.Security(sOperationEdit);
 				case "CheckButton":       
-					return  ZENLEREX.Win.Common.CommonFunction.Security(str2);
+					return  ZENLEREX.Win.Common.CommonFunction.Security(sOperationCheck);
 				case "AbandonCheckButton":       
-					return  ZENLEREX.Win.Common.CommonFunction.Security(str2);
+					return  ZENLEREX.Win.Common.CommonFunction.Security(sOperationCheck);
 				default:
 					return true;
 			}
