@@ -340,12 +340,11 @@ namespace ZENLEREX.Client.Bud
 		{
 			GridInput   GridInput =	(GridInput)this.FindControl(this.GridInputName);
 			GridInput.Focus();
-			string KjYear  = this.FindControl("KjYear").Text.ToString();
-			string Period  = this.FindControl("Period").Text.ToString();
-			string ChargeScatterCode = this.FindControl("ChargeScatterCode").Text.ToString();
-			string ChargeScatterName = this.FindControl("ChargeScatterName").Text.ToString();
-			string DeptCode = this.FindControl("DeptCode").Text.ToString();
-			string FactChargeMainID = this.FindControl("FactChargeMainID").Text.ToString();
+			string KjYear  = this.FindControl("KjYear").Text;
+			string Period  = this.FindControl("Period").Text;
+			string ChargeScatterCode = this.FindControl("ChargeScatterCode").Text;
+			string DeptCode = this.FindControl("DeptCode").Text;
+			string FactChargeMainID = this.FindControl("FactChargeMainID").Text;
 			
 			if (DeptCode == "")
 			{
@@ -424,8 +423,7 @@ namespace ZENLEREX.Client.Bud
 			GridInput   GridInput =	(GridInput)this.FindControl(this.GridInputName);
 			GridInput.Focus();
 
-			string ChargeScatterCode = this.FindControl("ChargeScatterCode").Text.ToString();
-			string ChargeScatterName = this.FindControl("ChargeScatterName").Text.ToString();
+			string ChargeScatterCode = this.FindControl("ChargeScatterCode").Text;
 
 
 			DataTable      QueryCondition	= new DataTable("QueryCondition");
@@ -590,7 +588,7 @@ namespace ZENLEREX.Client.Bud
 				if(this.CheckOperation(this.ServerCheckOperationObjectCode,OperationConditionSet,out OutDataSet))
 				{
 					this.FindControl(this.CheckObjectCode).Text	= StaticVariable.OperationUserCode;
-					this.FindControl("CheckerName").Text		= StaticVariable.OperationUserName.ToString();
+					this.FindControl("CheckerName").Text		= StaticVariable.OperationUserName;
 					this.FindControl("CheckDate").Text			= StaticVariable.NewDateTime.ToString();
 
 					this.ToolStateData();
